@@ -46,26 +46,26 @@ namespace Webcam
             LoaclWebCamsCollection = new FilterInfoCollection(FilterCategory.VideoInputDevice);
 
             foreach (FilterInfo VideoCaptureDevice in LoaclWebCamsCollection) {
-                this.luigi.Items.Add(VideoCaptureDevice);
+                this.cameraList.Items.Add(VideoCaptureDevice);
             }
             // Kept false while the list is filled and index 0 selected, so SelectionChanged starts
             // no second capture; the first device is started explicitly below.
             canmodi = false;
 
-            this.luigi.SelectedIndex = 0;
+            this.cameraList.SelectedIndex = 0;
 
             var token = cts.Token;
 
             try {
                 // StartCam's task ends only when the device stops; the continuation then calls
                 // esci, which closes the dialog only if finish is set.
-                camTask =  this.StartCam(token, ((FilterInfo)this.luigi.Items[0]).MonikerString).ContinueWith(ct =>
+                camTask =  this.StartCam(token, ((FilterInfo)this.cameraList.Items[0]).MonikerString).ContinueWith(ct =>
                 { esci(); }, TaskContinuationOptions.None);
             } catch (Exception oe) {
                 // Only an InvalidOperationException with an empty device list shows the error box
                 // and closes the dialog with false.
                 if (oe.GetType() == typeof(InvalidOperationException)) {
-                    if(this.luigi.Items.Count==0) {
+                    if(this.cameraList.Items.Count==0) {
                         MessageBox.Show("Errore...\n Nessuna webcam compatibile rilevata", "Quaderno Elettronico Qcam - Errore webcam non trovata",MessageBoxButton.OK,MessageBoxImage.Hand);
                         // With finish false esci leaves DialogResult alone, so the false set below
                         // is the result.
@@ -166,7 +166,7 @@ namespace Webcam
             
         }
 
-        private void luigi_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void cameraList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             if (canmodi) {
                 // AddedItems[0] is the newly chosen device; the old task's esci does nothing while
