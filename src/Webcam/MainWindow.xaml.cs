@@ -22,7 +22,7 @@ namespace Webcam
 
         private BackgroundWorker ViewMode;
         private VideoCaptureDevice LocalWebCam;
-        public FilterInfoCollection LoaclWebCamsCollection;
+        public FilterInfoCollection LocalWebCamsCollection;
         private System.Windows.Threading.Dispatcher disp;
         private Boolean canmodi;
         bool takesnapshot = false;
@@ -43,10 +43,10 @@ namespace Webcam
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            LoaclWebCamsCollection = new FilterInfoCollection(FilterCategory.VideoInputDevice);
+            LocalWebCamsCollection = new FilterInfoCollection(FilterCategory.VideoInputDevice);
 
-            foreach (FilterInfo VideoCaptureDevice in LoaclWebCamsCollection) {
-                this.cameraList.Items.Add(VideoCaptureDevice);
+            foreach (FilterInfo device in LocalWebCamsCollection) {
+                this.cameraList.Items.Add(device);
             }
             // Kept false while the list is filled and index 0 selected, so SelectionChanged starts
             // no second capture; the first device is started explicitly below.
@@ -108,9 +108,9 @@ namespace Webcam
                 LocalWebCam.NewFrame += Cam_NewFrame;
                 LocalWebCam.Start();
 
-                int tilt;
+                int zoom;
                 CameraControlFlags flags;
-                LocalWebCam.GetCameraProperty(CameraControlProperty.Zoom, out tilt, out flags);
+                LocalWebCam.GetCameraProperty(CameraControlProperty.Zoom, out zoom, out flags);
                 // Blocks this pool thread until SignalToStop, from a snapshot, a camera switch or
                 // closing.
                 LocalWebCam.WaitForStop();
