@@ -41,8 +41,7 @@ namespace PelraTix {
             WC.WindowState = System.Windows.WindowState.Normal;
             // Blocks until the dialog closes.
             WC.ShowDialog();
-            bool? pippo = WC.DialogResult;
-            if (pippo == true)
+            if (WC.DialogResult == true)
                 return WC.cattura;
             else
                 return "[0x0012] Nessuna imamgine acquisita";// messa così per non avere problemi col visual basic;

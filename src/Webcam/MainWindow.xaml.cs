@@ -54,12 +54,10 @@ namespace Webcam
 
             this.cameraList.SelectedIndex = 0;
 
-            var token = cts.Token;
-
             try {
                 // StartCam's task ends only when the device stops; the continuation then calls
                 // esci, which closes the dialog only if finish is set.
-                camTask =  this.StartCam(token, ((FilterInfo)this.cameraList.Items[0]).MonikerString).ContinueWith(ct =>
+                camTask =  this.StartCam(cts.Token, ((FilterInfo)this.cameraList.Items[0]).MonikerString).ContinueWith(ct =>
                 { esci(); }, TaskContinuationOptions.None);
             } catch (Exception oe) {
                 // Only an InvalidOperationException with an empty device list shows the error box
